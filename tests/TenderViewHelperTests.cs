@@ -72,16 +72,13 @@ public class TenderViewHelperTests
         Assert.Contains("<TD>Card</TD><TD align=center>1</TD><TD align=right>$20.00</TD><TD align=right>$0.00</TD><TD align=right>$20.00</TD>", strReport);
         Assert.Contains("Total</TD><TH align=center>4</TD><TH align=right>$85.00</TD><TH align=right>$17.50</TD><TH align=right>$67.50</TD>", strReport);
 
-        string strCash = strReport.Substring(strReport.IndexOf("Cash Details: "), strReport.IndexOf("Card Details: ") - strReport.IndexOf("Cash Details: "));
-        string[] strCashRows =
-        {
-            "<TD>Payout/Drop#9</TD><TD align=right>$0.00</TD><TD align=right>-$10.00</TD><TD align=center>101</TD><TD align=right> </TD>",
-            "<TD>WO#40</TD><TD align=right>$15.00</TD><TD align=right>$0.00</TD><TD align=center>102</TD><TD align=right>John Doe</TD>",
-            "<TD>1001</TD><TD align=right>$50.00</TD><TD align=right>-$7.50</TD><TD align=center>101</TD><TD align=right>Jane Smith</TD>",
-            "Net Total</TD><TH align=right>$47.50</TD>"
-        };
-        Assert.Equal(strCashRows, Array.FindAll(strCashRows, s => strCash.Contains(s)));
-        Assert.True(strCash.IndexOf(strCashRows[0]) < strCash.IndexOf(strCashRows[1]) && strCash.IndexOf(strCashRows[1]) < strCash.IndexOf(strCashRows[2]));
+        // The Cash section's rows, non-sale entries first, then its net total.
+        int intCash = strReport.IndexOf("Cash Details: ");
+        string strCash = strReport.Substring(intCash, strReport.IndexOf("Card Details: ") - intCash);
+        Assert.Contains("<TD>Payout/Drop#9</TD><TD align=right>$0.00</TD><TD align=right>-$10.00</TD><TD align=center>101</TD><TD align=right> </TD></TR><TR>" +
+                        "<TD>WO#40</TD><TD align=right>$15.00</TD><TD align=right>$0.00</TD><TD align=center>102</TD><TD align=right>John Doe</TD></TR><TR>" +
+                        "<TD>1001</TD><TD align=right>$50.00</TD><TD align=right>-$7.50</TD><TD align=center>101</TD><TD align=right>Jane Smith</TD>", strCash);
+        Assert.Contains("Net Total</TD><TH align=right>$47.50</TD>", strCash);
         Assert.Contains("<TD>1002</TD><TD align=right>$20.00</TD><TD align=right>$0.00</TD><TD align=center>102</TD><TD align=right>John Doe</TD>", strReport);
         Assert.Contains("Net Total</TD><TH align=right>$20.00</TD>", strReport);
         Assert.Contains("Grand Total</TH><TH align=right>$67.50</TH>", strReport);
