@@ -215,14 +215,14 @@ namespace Valtatia.RMHPOS.Extension.Helpers
                 strReport += "</TR>";
 
                 strSQL = "";
-                string strSQLLeased = "";
+                string strSQLSales = "";
                 string strSQLUnion = "";
 
                 // Sales part: one row per transaction and tender. The subqueries sum that
                 // transaction's positive and negative entries for the tender. The cast into
                 // TransDisplay gives this part a text column that lines up with the labels built
                 // in the second part.
-                strSQLLeased = "SELECT [Transaction].TransactionNumber AS Trans, CAST([Transaction].TransactionNumber AS VARCHAR) AS TransDisplay , Tender.Description AS Tender, Cashier.Number AS Cashier " +
+                strSQLSales = "SELECT [Transaction].TransactionNumber AS Trans, CAST([Transaction].TransactionNumber AS VARCHAR) AS TransDisplay , Tender.Description AS Tender, Cashier.Number AS Cashier " +
                             ", (SELECT ISNULL(SUM(Amount),0) FROM TenderEntry AS A WHERE A.TransactionNumber = [Transaction].TransactionNumber AND A.Amount > 0 AND A.TenderID=TenderEntry.TenderID) AS Payment " +
                             ", (SELECT ISNULL(SUM(Amount),0) FROM TenderEntry AS A WHERE A.TransactionNumber = [Transaction].TransactionNumber AND A.Amount < 0 AND A.TenderID=TenderEntry.TenderID) AS Change " +
                             ", Customer.LastName , Customer.FirstName " +
@@ -264,7 +264,7 @@ namespace Valtatia.RMHPOS.Extension.Helpers
 
                 // UNION ALL needs both parts to have the same columns in the same order. It keeps
                 // every row. Non-sale rows have Trans 0, so they sort ahead of the sales.
-                strSQL = strSQLLeased + " UNION ALL " + strSQLUnion;
+                strSQL = strSQLSales + " UNION ALL " + strSQLUnion;
                 strSQL += " ORDER BY Trans, TransDisplay";
 
                 using (SqlConnection Conn = new SqlConnection(strConnectionString))
