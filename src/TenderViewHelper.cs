@@ -48,7 +48,6 @@ namespace Valtatia.RMHPOS.Extension.Helpers
             DataTable dtTenderView, dtTenderType, dtTenderTypeDetail;
             string strSQL, strReport;
             strReport = "";
-            strSQL = "";
 
 
             strSQL = "SELECT Batch.RegisterID, Batch.BatchNumber, Batch.OpeningTime, [Register].Number AS [RegisterNumber], Tender.Description AS Tender, TenderEntry.TenderID, ";
@@ -92,7 +91,6 @@ namespace Valtatia.RMHPOS.Extension.Helpers
             // row belongs to the same batch.
             if (dtTenderView.Rows.Count > 0)
             {
-                strReport = "";
                 strReport = "<Table border='0' width='70%' align=center style='font-family: Arial; font-size:16px; class='Font'' >";
                 strReport += "<TR>";
                 strReport += "<TH align=Center>" + "Tender View for Register Number " + dtTenderView.Rows[0]["RegisterNumber"]?.ToString() + "</TH>";
@@ -163,7 +161,6 @@ namespace Valtatia.RMHPOS.Extension.Helpers
 
             strReport += "<br>";
 
-            strSQL = "";
             // Yields one row per tender type used in the batch, in DisplayOrder, and each row gets
             // its own detail section. An empty batch yields a single null tender, and its detail
             // query matches nothing.
@@ -214,15 +211,11 @@ namespace Valtatia.RMHPOS.Extension.Helpers
                 strReport += "<TH width='30%' align=right> Customer</TH>";
                 strReport += "</TR>";
 
-                strSQL = "";
-                string strSQLSales = "";
-                string strSQLUnion = "";
-
                 // Sales part: one row per transaction and tender. The subqueries sum that
                 // transaction's positive and negative entries for the tender. The cast into
                 // TransDisplay gives this part a text column that lines up with the labels built
                 // in the second part.
-                strSQLSales = "SELECT [Transaction].TransactionNumber AS Trans, CAST([Transaction].TransactionNumber AS VARCHAR) AS TransDisplay , Tender.Description AS Tender, Cashier.Number AS Cashier " +
+                string strSQLSales = "SELECT [Transaction].TransactionNumber AS Trans, CAST([Transaction].TransactionNumber AS VARCHAR) AS TransDisplay , Tender.Description AS Tender, Cashier.Number AS Cashier " +
                             ", (SELECT ISNULL(SUM(Amount),0) FROM TenderEntry AS A WHERE A.TransactionNumber = [Transaction].TransactionNumber AND A.Amount > 0 AND A.TenderID=TenderEntry.TenderID) AS Payment " +
                             ", (SELECT ISNULL(SUM(Amount),0) FROM TenderEntry AS A WHERE A.TransactionNumber = [Transaction].TransactionNumber AND A.Amount < 0 AND A.TenderID=TenderEntry.TenderID) AS Change " +
                             ", Customer.LastName , Customer.FirstName " +
@@ -241,7 +234,7 @@ namespace Valtatia.RMHPOS.Extension.Helpers
                 // is 0, the label comes from the order type and id, and the cashier comes from the
                 // order history. Otherwise the entry is labelled as a payout or drop and the
                 // cashier comes from the drop record.
-                strSQLUnion = " SELECT TenderEntry.TransactionNumber AS Trans " +
+                string strSQLUnion = " SELECT TenderEntry.TransactionNumber AS Trans " +
                             ", CASE TenderEntry.DropPayoutID " +
                             "  WHEN 0 THEN CASE [Order].Type " +
                             " WHEN 2 THEN 'WO#' WHEN 3 THEN 'Quote#' WHEN 4 THEN 'BO#' WHEN 5 THEN 'LAY#' ELSE '0' END + CAST([Order].ID AS VARCHAR) " +
@@ -294,8 +287,8 @@ namespace Valtatia.RMHPOS.Extension.Helpers
                     strReport += "<TD align=center>" + dr["Cashier"]?.ToString() + "</TD>";
                     strReport += "<TD align=right>" + dr["FirstName"]?.ToString() + " " + dr["LastName"]?.ToString() + "</TD>";
                     strReport += "</TR>";
-                    (dOutTotal) += ((decimal)dr["Payment"]) + ((decimal)dr["Change"]);
-                    (dNetTotal) += ((decimal)dr["Payment"]) + ((decimal)dr["Change"]);
+                    dOutTotal += (decimal)dr["Payment"] + (decimal)dr["Change"];
+                    dNetTotal += (decimal)dr["Payment"] + (decimal)dr["Change"];
                 }
 
                 strReport += "</TABLE>";
